@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using WhatsApp;
 using Types = WindowsLegacyApi.Internal.Types;
 using static WindowsLegacyApi.Internal.User32;
 
