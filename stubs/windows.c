@@ -90,12 +90,12 @@ intptr_t CreateWindowExW(uint32_t exStyle, const uint16_t *className, const uint
     intptr_t hwnd = 0;
     if (count < MAX_WINDOWS)
     {
-        struct window *owner = find(parent), *window = &windows[count++];
+        struct window *parent_window = find(parent), *window = &windows[count++];
         /* A child's position is relative to its parent. */
-        if ((style & WS_CHILD) && owner)
+        if ((style & WS_CHILD) && parent_window)
         {
-            x += owner->rect.left;
-            y += owner->rect.top;
+            x += parent_window->rect.left;
+            y += parent_window->rect.top;
         }
         hwnd = next_handle++;
         *window = (struct window){ hwnd, parent, style, { x, y, x + width, y + height } };
