@@ -45,7 +45,7 @@ public sealed class WindowMonitor : IDisposable
 
         // Records every child of the call window so that points landing on them are not counted as
         // covered.
-        Types.EnumWindowsCallback callback = (IntPtr hwnd, int hlParam) =>
+        Types.EnumWindowsCallback callback = (IntPtr hwnd, int lParam) =>
             {
                 _voipChildWindows.Add(hwnd);
                 return true;
@@ -130,13 +130,13 @@ public sealed class WindowMonitor : IDisposable
 
                 // Indices start at 1 and stop before Divisions, so points lie inside the window
                 // and never on its edges. With 4 divisions that is a 3x3 grid at quarter steps.
-                for (var hVar = 1; hVar < Divisions; hVar++)
+                for (var horzIndex = 1; horzIndex < Divisions; horzIndex++)
                 {
-                    for (var hVar2 = 1; hVar2 < Divisions; hVar2++)
+                    for (var vertIndex = 1; vertIndex < Divisions; vertIndex++)
                     {
-                        if (NeedsGridPoint(hVar, hVar2))
+                        if (NeedsGridPoint(horzIndex, vertIndex))
                         {
-                            _hitPointTests.Add(new Point(windowRect.Left + horzSpacing * hVar, windowRect.Top + vertSpacing * hVar2));
+                            _hitPointTests.Add(new Point(windowRect.Left + horzSpacing * horzIndex, windowRect.Top + vertSpacing * vertIndex));
                         }
                     }
                 }
@@ -210,12 +210,12 @@ public sealed class WindowMonitor : IDisposable
     }
 
     // special case for overlap points in the corners
-    private bool NeedsGridPoint(int row, int col)
+    private bool NeedsGridPoint(int horzIndex, int vertIndex)
     {
         if (
-            (row > 0 && col > 0) && 
-            ((row != 2 || HitPoints != 4 || Divisions != 4) && 
-            (col != 2 || HitPoints != 4 || Divisions != 4)))
+            (horzIndex > 0 && vertIndex > 0) && 
+            ((horzIndex != 2 || HitPoints != 4 || Divisions != 4) && 
+            (vertIndex != 2 || HitPoints != 4 || Divisions != 4)))
             return true;
         return false; 
     }
