@@ -19,7 +19,6 @@ public sealed class WindowMonitor : IDisposable
     private readonly bool _displayDebugOutput;
     private IntPtr _whatsappHwnd;
     private Types.RECT _lastKnownWindowDimensions;
-    private readonly IntPtr _emptyPtr = new IntPtr(0);
 
     public bool Enabled { get; set; } = true;
     private readonly DelayedStateChanger _delayedStateChanger = new DelayedStateChanger(Delay);
@@ -110,7 +109,7 @@ public sealed class WindowMonitor : IDisposable
 
         try
         {
-            var taskSwitcherHwnd = new IntPtr(0);
+            var taskSwitcherHwnd = IntPtr.Zero;
             if (_whatsappHwnd == IntPtr.Zero)
             {
                 return false;
@@ -224,7 +223,7 @@ public sealed class WindowMonitor : IDisposable
     {
         // The first window whose caption matches is remembered for the rest of this pass, so later
         // points match it by handle alone.
-        if (taskSwitcherHwnd == _emptyPtr)
+        if (taskSwitcherHwnd == IntPtr.Zero)
         {
             var isTaskSwitcher = caption == "Task Switching" || caption == "Task View";
 
