@@ -22,8 +22,7 @@ public static class Kernel32
         // The return value is not checked, so on failure the result comes from whatever the
         // structure holds.
         GlobalMemoryStatusEx(ref memStatus);
-        var roundedNumber = Math.Round(memStatus.ullTotalPhys/(1024.0 * 1024.0));
-        return (long)roundedNumber;
+        return (long)Math.Round(memStatus.ullTotalPhys/(1024.0 * 1024.0));
     }
 
     public static string GetWaRunningArchitecture()
