@@ -245,13 +245,13 @@ public sealed class WindowMonitor : IDisposable
         {
             return;
         }
-        var stateChange = IsWindowObscured();
+        var isObscured = IsWindowObscured();
 
         // The event fires only when the obscured state has held for the full delay, and only on
         // the change to obscured.
-        if (_delayedStateChanger.SetState(stateChange))
+        if (_delayedStateChanger.SetState(isObscured))
         {
-            if (stateChange)
+            if (isObscured)
             {
                 WindowObscured?.Invoke(this, EventArgs.Empty);
             }
