@@ -199,8 +199,9 @@ public sealed class WindowMonitor : IDisposable
         var whatsappParentPtr =  GetParent(_whatsappHwnd);
         var targetParentPtr = GetOwner(targetPtr);
 
-        // Compares the call window's parent with the target's owner.
-        return whatsappParentPtr == targetParentPtr;
+        // Compares the call window's parent with the target's owner; a top-level call window has
+        // no parent, so then no window counts as its nested popup.
+        return whatsappParentPtr != IntPtr.Zero && whatsappParentPtr == targetParentPtr;
     }
 
     internal static bool IsSnippingToolOverlay(string caption)

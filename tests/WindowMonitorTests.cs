@@ -29,10 +29,19 @@ public class WindowMonitorTests : IDisposable
         _created.ForEach(hwnd => DestroyWindow(hwnd));
     }
 
-    [Fact]
-    public void AttachRaisesWindowObscuredOnceAfterTheDelay()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AttachRaisesWindowObscuredOnceAfterTheDelay(bool framed)
     {
-        CallWindow(100, 100);
+        if (framed)
+        {
+            CallWindow(100, 100);
+        }
+        else
+        {
+            Window("Call", WS_VISIBLE, 100, 100, 800, 600, 0);
+        }
         OffTheTestContext(_monitor.AttachToCurrentAppWindow);
         Thread.Sleep(PastTheDelay);
 
