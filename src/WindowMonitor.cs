@@ -41,6 +41,7 @@ public sealed class WindowMonitor : IDisposable
         {
             return; // already initialized
         }
+        _isClosing = false;
 
         // Records every child of the call window so that points landing on them are not counted as
         // covered.

@@ -61,6 +61,9 @@ public class WindowMonitorTests : IDisposable
         var call = CallWindow(1320, 420);
         Window("Child", WS_CHILD | WS_VISIBLE, 100, 100, 250, 400, call);
         OffTheTestContext(() => _monitor.Start(call));
+        // A stopped monitor starts again.
+        _monitor.Stop();
+        OffTheTestContext(() => _monitor.Start(call));
         _monitor.OverrideHandleAtScreenCenter();
 
         Window("Right half", WS_VISIBLE, 1700, 0, 2000, 3000, 0);
